@@ -39,8 +39,8 @@ public class EnemySystem : SystemBase
                         Filter = new CollisionFilter
                         {
                             GroupIndex = 0,
-                            BelongsTo = (uint)CollideCategory.Wall,
-                            CollidesWith = (uint)CollideCategory.Enemy,
+                            BelongsTo = (uint)CollideCategory.Enemy,
+                            CollidesWith = (uint)CollideCategory.Wall,
                         }
                     };
                     return pw.CastRay(input);

@@ -23,9 +23,8 @@ public class FollowSystem : SystemBase
                 var myRot = GetComponent<Rotation>(e).Value;
                 var newPos = GetComponent<Translation>(follow.target).Value;
                 quaternion newRot = GetComponent<Rotation>(follow.target).Value;
-                // The offset is the target's own position rotated by its rotation and scaled by
-                // -distance, not a fixed local axis.
-                newPos = newPos + (math.mul(newRot, newPos)*(-follow.distance));
+                // The follower is set back by distance along the target's forward axis.
+                newPos = newPos + (math.mul(newRot, new float3(0f, 0f, 1f))*(-follow.distance));
                 newPos = newPos + follow.offset;
                 // A frozen axis keeps the follower's current value, so only the other axes follow
                 // the target.
@@ -36,8 +35,8 @@ public class FollowSystem : SystemBase
                 // Blend factor is dt * speedMove. At 60 fps with speed 6, each frame covers 10% of
                 // the remaining gap. Factors above 1 overshoot.
                 newPos = math.lerp(myPos, newPos, dt * follow.speedMove);
-                // The rotation is blended component by component, without normalising.
-                newRot = math.lerp(myRot.value, newRot.value, dt * follow.speedMove);
+                // The rotation is blended component by component, then normalised.
+                newRot = math.normalize(math.lerp(myRot.value, newRot.value, dt * follow.speedMove));
 
                 SetComponent(e,
                     new Translation { Value = newPos });

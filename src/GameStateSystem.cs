@@ -51,9 +51,9 @@ public class GameStateSystem : SystemBase
                
                 // Every enemy receives a copy of the player's Kill data.
                 EntityManager.AddComponentData<Kill>(entity, kill);
-                EntityManager.RemoveComponent<PhysicsVelocity>(e);
-                EntityManager.RemoveComponent<Movable>(e);
-                EntityManager.RemoveComponent<OnKill>(e);
+                EntityManager.RemoveComponent<PhysicsVelocity>(entity);
+                EntityManager.RemoveComponent<Movable>(entity);
+                EntityManager.RemoveComponent<OnKill>(entity);
             }
             Entities.Dispose();
 
