@@ -89,11 +89,13 @@ namespace Unity.Physics.Systems
         {
             var bodies = World.GetOrCreateSystem<BuildPhysicsWorld>().PhysicsWorld.bodies;
             Simulation = new();
-            foreach (var (a, i) in bodies.Select((body, i) => (body, i)))
+            for (int i = 0; i < bodies.Count; i++)
             {
-                foreach (var b in bodies.Skip(i + 1).Where(b => a.collider.Filter.Meets(b.collider.Filter)
-                    && Enumerable.Range(0, 3).All(k => Math.Abs(a.position[k] - b.position[k]) * 2 < a.collider.Size[k] + b.collider.Size[k])))
+                for (int j = i + 1; j < bodies.Count; j++)
                 {
+                    var (a, b) = (bodies[i], bodies[j]);
+                    bool overlap = Enumerable.Range(0, 3).All(k => Math.Abs(a.position[k] - b.position[k]) * 2 < a.collider.Size[k] + b.collider.Size[k]);
+                    if (!overlap || !a.collider.Filter.Meets(b.collider.Filter)) continue;
                     if (a.collider.IsTrigger || b.collider.IsTrigger) Simulation.triggers.Add(new() { EntityA = a.entity, EntityB = b.entity });
                     else Simulation.collisions.Add(new() { EntityA = a.entity, EntityB = b.entity });
                 }
