@@ -1,7 +1,7 @@
 // Stand-in for the engine's Unity.Collections: containers backed by managed ones, nothing to free.
 namespace Unity.Collections;
 
-public enum Allocator { Temp, TempJob, Persistent }
+public enum Allocator { Temp, TempJob }
 
 public class ReadOnlyAttribute : Attribute { }
 
