@@ -83,7 +83,8 @@ public class EnemySystem : SystemBase
                 {
                     acceptableDirections.Add(new float3(1f, 0f, 0f));
                 }
-                // If every direction is blocked, the current direction is kept.
+                // The enemy turns back unless another direction is open.
+                mov.direction = -mov.direction;
                 if(acceptableDirections.Length > 0)
                 {
                     mov.direction = acceptableDirections[rngTemp.NextInt(acceptableDirections.Length)];

@@ -72,10 +72,10 @@ public class GameTests
     {
         foreach (var (x, z) in new[] { (0, 1), (1, 0), (10, 11), (11, 10), (9, 10) }) em.Make(x, z, CollideCategory.Wall);
         var turning = em.Make(0, 0, 0, new Enemy(), new Movable { direction = new float3(0, 0, 1), speed = 2 }, new PhysicsVelocity());
-        var walledIn = em.Make(10, 10, 0, new Enemy(), new Movable { direction = new float3(0, 0, 1) });
+        var deadEnd = em.Make(10, 10, 0, new Enemy(), new Movable { direction = new float3(0, 0, 1) });
         Frames(2);
         Assert.Equal(-0.2, Get<Translation>(turning).Value.x, 3);
-        Assert.Equal(new float3(0, 0, 1), Get<Movable>(walledIn).direction);
+        Assert.Equal(new float3(0, 0, -1), Get<Movable>(deadEnd).direction);
     }
 
     [Fact]
