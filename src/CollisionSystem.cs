@@ -56,14 +56,12 @@ public class CollisionSystem : SystemBase
             // collect contacts.
             if(collisions.HasComponent(collisionEvent.EntityA)) 
             {
-                var tmp = collisions[collisionEvent.EntityA];
-                tmp.Add(new CollisionBuffer {entity = collisionEvent.EntityB});
+                collisions[collisionEvent.EntityA].Add(new CollisionBuffer {entity = collisionEvent.EntityB});
             }
             
             if (collisions.HasComponent(collisionEvent.EntityB))
             {
-                var tmp = collisions[collisionEvent.EntityB];
-                tmp.Add(new CollisionBuffer {entity = collisionEvent.EntityA});
+                collisions[collisionEvent.EntityB].Add(new CollisionBuffer {entity = collisionEvent.EntityA});
             }
         }
     }
@@ -76,14 +74,12 @@ public class CollisionSystem : SystemBase
         {
             if (triggers.HasComponent(triggerEvent.EntityA))
             {
-                var tmp = triggers[triggerEvent.EntityA];
-                tmp.Add(new TriggerBuffer {entity = triggerEvent.EntityB});
+                triggers[triggerEvent.EntityA].Add(new TriggerBuffer {entity = triggerEvent.EntityB});
             }
 
             if (triggers.HasComponent(triggerEvent.EntityB))
             {
-                var tmp = triggers[triggerEvent.EntityB];
-                tmp.Add(new TriggerBuffer {entity = triggerEvent.EntityA});
+                triggers[triggerEvent.EntityB].Add(new TriggerBuffer {entity = triggerEvent.EntityA});
             }
         }
     }
