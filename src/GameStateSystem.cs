@@ -14,7 +14,7 @@ public class GameStateSystem : SystemBase
 {
     protected override void OnUpdate()
     {
-        var spawnerQuery = GetEntityQuery(ComponentType.ReadOnly<Player>());
+        var playerQuery = GetEntityQuery(ComponentType.ReadOnly<Player>());
         var enemyQuery = GetEntityQuery(ComponentType.ReadOnly<Enemy>());
 
         // A PowerPill entity without Kill loses both PowerPill and its velocity.
@@ -37,16 +37,15 @@ public class GameStateSystem : SystemBase
             // The check is below zero, so the player is removed only once lives drop under zero.
             if (GameManager.instance.lives < 0)
             {
-                var Entityarr = spawnerQuery.ToEntityArray(Allocator.TempJob);
-                foreach (var entity in Entityarr)
+                var players = playerQuery.ToEntityArray(Allocator.TempJob);
+                foreach (var entity in players)
                 {
                     EntityManager.DestroyEntity(entity);
                 }
-                Entityarr.Dispose();
+                players.Dispose();
             }
-            // This local array hides the Entities lambda builder for the rest of the body.
-            var Entities = enemyQuery.ToEntityArray(Allocator.TempJob);
-            foreach (var entity in Entities)
+            var enemies = enemyQuery.ToEntityArray(Allocator.TempJob);
+            foreach (var entity in enemies)
             {
                
                 // Every enemy receives a copy of the player's Kill data.
@@ -55,7 +54,7 @@ public class GameStateSystem : SystemBase
                 EntityManager.RemoveComponent<Movable>(entity);
                 EntityManager.RemoveComponent<OnKill>(entity);
             }
-            Entities.Dispose();
+            enemies.Dispose();
 
 
 
